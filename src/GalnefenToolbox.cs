@@ -91,6 +91,8 @@ namespace Galnefen
             if (game == VoGame.None)
                 Debug.LogWarning("Consider setting GalnefenToolbox.game to something other than VoGame.None ;)");
 
+            assetManager = new GroupedAssetManager();
+
             // Initialize managers
             errorManager = Instantiate(errorManagerPrefab);
             errorManager.name = "ErrorManager";
