@@ -18,12 +18,18 @@ namespace UnityEngine.InputSystem
         {
             this.name = name;
             this.device = device ?? (InputDevice)this;
-            var words = System.Text.RegularExpressions.Regex.Replace(name, "([a-z])([A-Z0-9])", "$1 $2");
-            displayName = char.ToUpperInvariant(words[0]) + words.Substring(1);
         }
 
         public string name { get; internal set; }
-        public string displayName { get; }
+        /// <summary>The name in words, capitalized: "leftShift" shows as "Left Shift".</summary>
+        public string displayName
+        {
+            get
+            {
+                var words = System.Text.RegularExpressions.Regex.Replace(name, "([a-z])([A-Z0-9])", "$1 $2");
+                return char.ToUpperInvariant(words[0]) + words.Substring(1);
+            }
+        }
         public InputDevice device { get; }
         public bool isPressed { get; private set; }
 
