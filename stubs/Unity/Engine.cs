@@ -80,6 +80,9 @@ namespace UnityEngine
             }
         }
 
+        internal static T[] FindLive<T>() where T : Object =>
+            live.OfType<T>().Where(o => o is Behaviour b && b.isActiveAndEnabled).ToArray();
+
         internal static void MakeLive(GameObject go)
         {
             void Mark(GameObject g)

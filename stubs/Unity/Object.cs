@@ -43,6 +43,8 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) => Engine.QueueDestroy(obj);
 
+        public static T[] FindObjectsOfType<T>() where T : Object => Engine.FindLive<T>();
+
         public static void DontDestroyOnLoad(Object target) { }
     }
 
