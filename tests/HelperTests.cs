@@ -45,7 +45,7 @@ namespace Galnefen.Tests
         {
             RectTransform Rt(float x0, float y0, float x1, float y1)
             {
-                var rt = new GameObject("rect").AddComponent<RectTransform>();
+                var rt = Add<RectTransform>(null, "rect");
                 rt.worldMin = new Vector3(x0, y0, 0);
                 rt.worldMax = new Vector3(x1, y1, 0);
                 return rt;
