@@ -29,14 +29,15 @@ namespace Galnefen {
 		}
 
 		/// <summary>
-		/// Compares hash codes only, and each side uses its own hashScale when computing them.
+		/// Compares the rounded integer pairs, and each side uses its own hashScale when rounding.
 		/// </summary>
 		public static bool operator ==(HashVector a, HashVector b) {
-			return a.GetHashCode() == b.GetHashCode();
+			return Mathf.RoundToInt(a.vector.x * 1000f * a.hashScale) == Mathf.RoundToInt(b.vector.x * 1000f * b.hashScale)
+				&& Mathf.RoundToInt(a.vector.y * 1000f * a.hashScale) == Mathf.RoundToInt(b.vector.y * 1000f * b.hashScale);
 		}
 
 		public static bool operator !=(HashVector a, HashVector b) {
-			return !(a.GetHashCode() == b.GetHashCode());
+			return !(a == b);
 		}
 
 		public override bool Equals(object obj) {
@@ -46,11 +47,11 @@ namespace Galnefen {
 
 			if (obj is HashVector) {
 				HashVector other = (HashVector)obj;
-				return GetHashCode() == other.GetHashCode();
+				return this == other;
 			}
 
-			// A Vector2 is hashed with this instance's hashScale before comparing.
-			return obj is Vector2 && GetHashCode() == GetHashCode((Vector2)obj, hashScale);
+			// A Vector2 is rounded with this instance's hashScale before comparing.
+			return obj is Vector2 && this == new HashVector((Vector2)obj, hashScale);
 		}
 
 		public override int GetHashCode() {

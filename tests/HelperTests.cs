@@ -38,6 +38,10 @@ namespace Galnefen.Tests
             Assert.False(new HashVector(new Vector2(0, 0)).Equals(null));
             var set = new HashSet<HashVector> { new HashVector(new Vector2(1.0004f, 2)), new HashVector(new Vector2(1.0001f, 2)) };
             Assert.Single(set);
+            // These two round to different pairs whose tuple hash codes collide.
+            Assert.Equal(new HashVector(new Vector2(0, 0.033f)).GetHashCode(), new HashVector(new Vector2(0.001f, 0)).GetHashCode());
+            Assert.True(new HashVector(new Vector2(0, 0.033f)) != new HashVector(new Vector2(0.001f, 0)));
+            Assert.False(new HashVector(new Vector2(0, 0.033f)).Equals(new Vector2(0.001f, 0)));
         }
 
         [Fact]
