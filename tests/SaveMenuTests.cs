@@ -56,7 +56,7 @@ namespace Galnefen.Tests
         {
             StartToolbox();
             Write("Oldest");
-            Write("Middle");
+            Run(toolbox.saveSystem.WriteLocalSave(new VoSave { metadata = { name = "Middle", snapshot = Report.GetScreenshot() } }, SaveLocation.Default));
             Write("Newest");
             var menu = BuildSaveMenu();
 
@@ -65,10 +65,13 @@ namespace Galnefen.Tests
             Assert.Equal(new[] { "Newest", "Middle", "Oldest" }, Panels(menu).Select(p => Field<TMP_Text>(p, "titleText").text));
             Assert.False(Field<ToggleButton>(menu.view, "loadButton").interactable);
 
+            var details = Field<SaveDetailsView>(menu.view, "details");
+            Panels(menu)[0].button.Confirm();
+            Assert.Null(Field<Image>(details, "snapshotImage").sprite);
             var middle = Panels(menu)[1];
             middle.button.Confirm();
-            var details = Field<SaveDetailsView>(menu.view, "details");
             Assert.Same(middle.save, details.save);
+            Assert.Equal(Screen.width, Field<Image>(details, "snapshotImage").sprite.texture.width);
             Assert.True(Field<ToggleButton>(menu.view, "deleteButton").interactable);
 
             Field<ToggleButton>(menu.view, "loadButton").Confirm();
@@ -103,6 +106,32 @@ namespace Galnefen.Tests
             Frames(1);
             Assert.Empty(Panels(menu));
             Assert.True(Field<TMP_Text>(Field<SaveListView>(menu.view, "list"), "noSavesText").gameObject.activeSelf);
+
+            UnityEngine.InputSystem.InputControlPath.TryFindControl(UnityEngine.InputSystem.Keyboard.current, "<Keyboard>/escape").Press();
+            Assert.Null(Run(loading));
+        }
+
+        [Fact]
+        public void AFailedFetchOrDeleteLeavesInputOnAndTheMenuUsable()
+        {
+            StartToolbox();
+            Write("Only");
+            var empty = Path.Combine(dataPath, "None", "Default", "empty.json");
+            File.WriteAllText(empty, "");
+            var menu = BuildSaveMenu();
+            Assert.Throws<InvalidOperationException>(() => Run(menu.LoadSave<VoSave>()));
+
+            File.Delete(empty);
+            var loading = menu.LoadSave<VoSave>();
+            Until(() => Panels(menu).Length == 1);
+            Panels(menu)[0].button.Confirm();
+            var alert = Run(toolbox.GetAlertMenu());
+            Directory.Delete(Path.GetDirectoryName(empty), true);
+            Field<ToggleButton>(menu.view, "deleteButton").Confirm();
+            Until(() => !alert.view.isClosed);
+            alert.optionButtons[0].Confirm();
+            Until(() => alert.view.isClosed);
+            Frames(2);
 
             UnityEngine.InputSystem.InputControlPath.TryFindControl(UnityEngine.InputSystem.Keyboard.current, "<Keyboard>/escape").Press();
             Assert.Null(Run(loading));

@@ -50,6 +50,16 @@ namespace Galnefen.SaveSystem
             dateText.gameObject.SetActive(true);
             snapshotImage.gameObject.SetActive(true);
 
+            // The snapshot is a base64 PNG, as Report.GetScreenshot makes; a save without one
+            // shows no picture rather than the previous save's.
+            snapshotImage.sprite = null;
+            if (!string.IsNullOrEmpty(save.metadata.snapshot))
+            {
+                var texture = new Texture2D(2, 2);
+                texture.LoadImage(System.Convert.FromBase64String(save.metadata.snapshot));
+                snapshotImage.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+            }
+
             string formattedDate = SaveMenuView.FormatSaveDate(save);
             // FormatSaveDate returns null when the date can't be parsed, so the date line is
             // hidden rather than left showing stale text.
@@ -66,7 +76,12 @@ namespace Galnefen.SaveSystem
             // Blanked first so the previous save's title doesn't linger while the localized name
             // loads asynchronously.
             titleText.text = "";
-            titleText.text = await SaveMenuView.FormatSaveName(save);
+            string name = await SaveMenuView.FormatSaveName(save);
+            // A lookup that finishes after the view got another save leaves that save's title.
+            if (this.save == save)
+            {
+                titleText.text = name;
+            }
         }
 
         public void Clear()

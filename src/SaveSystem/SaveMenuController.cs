@@ -40,9 +40,14 @@ namespace Galnefen.SaveSystem
             if (selectSaveTask == null)
             {
                 selectSaveTask = OpenMenuAndWaitForUserToSelectSave<T>();
-                var save = await selectSaveTask;
-                selectSaveTask = null;
-                return (T)save;
+                try
+                {
+                    return (T)await selectSaveTask;
+                }
+                finally
+                {
+                    selectSaveTask = null;
+                }
             }
             else
             {
@@ -78,28 +83,33 @@ namespace Galnefen.SaveSystem
             // Reset so a save chosen in an earlier run doesn't end the wait loop at once.
             lastSelectedSave = null;
 
-            // Fetch saves
-            var saves = await GalnefenToolbox.I.saveSystem.GetAllLocalSaves<T>(saveLocation);
-            
-            // Sort and show saves
-            saves.Sort((a, b) =>
+            try
             {
-                // Descending by numericDatetime: a save at 200 sorts before one at 100, and equal
-                // values compare as 0.
-                if (a.metadata.numericDatetime < b.metadata.numericDatetime)
+                // Fetch saves
+                var saves = await GalnefenToolbox.I.saveSystem.GetAllLocalSaves<T>(saveLocation);
+
+                // Sort and show saves
+                saves.Sort((a, b) =>
                 {
-                    return 1;
-                }
-                if (a.metadata.numericDatetime > b.metadata.numericDatetime)
-                {
-                    return -1;
-                }
-                return 0;
-            });
-            view.SetSaves(saves);
-            await view.Open();
-            
-            EnableUI();
+                    // Descending by numericDatetime: a save at 200 sorts before one at 100, and equal
+                    // values compare as 0.
+                    if (a.metadata.numericDatetime < b.metadata.numericDatetime)
+                    {
+                        return 1;
+                    }
+                    if (a.metadata.numericDatetime > b.metadata.numericDatetime)
+                    {
+                        return -1;
+                    }
+                    return 0;
+                });
+                view.SetSaves(saves);
+                await view.Open();
+            }
+            finally
+            {
+                EnableUI();
+            }
             
             // Wait until user selects a save
             while (lastSelectedSave == null && !view.isClosed)
@@ -112,8 +122,14 @@ namespace Galnefen.SaveSystem
             DisableUI();
 
             // Close save menu
-            await view.Close();
-            EnableUI();
+            try
+            {
+                await view.Close();
+            }
+            finally
+            {
+                EnableUI();
+            }
 
             return lastSelectedSave;
         }
@@ -134,16 +150,28 @@ namespace Galnefen.SaveSystem
             }
 
             DisableUI();
-            await GalnefenToolbox.I.saveSystem.DeleteLocalSave(save, saveLocation);
-            view.RemoveSave(save);
-            EnableUI();
+            try
+            {
+                await GalnefenToolbox.I.saveSystem.DeleteLocalSave(save, saveLocation);
+                view.RemoveSave(save);
+            }
+            finally
+            {
+                EnableUI();
+            }
         }
 
         private async void OnClickClose()
         {
             DisableUI();
-            await view.Close();
-            EnableUI();
+            try
+            {
+                await view.Close();
+            }
+            finally
+            {
+                EnableUI();
+            }
         }
 
         private void EnableUI()

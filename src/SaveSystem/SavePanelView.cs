@@ -57,7 +57,12 @@ namespace Galnefen.SaveSystem
 
             // Cleared first so a reused panel doesn't show the old title while the name loads.
             titleText.text = "";
-            titleText.text = await SaveMenuView.FormatSaveName(save);
+            string name = await SaveMenuView.FormatSaveName(save);
+            // A lookup that finishes after the view got another save leaves that save's title.
+            if (this.save == save)
+            {
+                titleText.text = name;
+            }
         }
 
         #endregion

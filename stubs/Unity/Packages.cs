@@ -11,6 +11,7 @@ namespace UnityEngine.UI
     public class Image : MonoBehaviour
     {
         public float fillAmount = 1;
+        public Sprite sprite;
     }
 }
 

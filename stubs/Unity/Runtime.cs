@@ -123,8 +123,17 @@ namespace UnityEngine
     public class Texture2D : Object
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public int width { get; }
-        public int height { get; }
+        public int width { get; private set; }
+        public int height { get; private set; }
+
+        /// <summary>Takes the size from a PNG's header; the stand-in keeps no pixels.</summary>
+        public bool LoadImage(byte[] data)
+        {
+            if (data.Length < 24) return false;
+            width = data[16] << 24 | data[17] << 16 | data[18] << 8 | data[19];
+            height = data[20] << 24 | data[21] << 16 | data[22] << 8 | data[23];
+            return true;
+        }
 
         /// <summary>A PNG of the texture: 8-bit RGB, every pixel black.</summary>
         public byte[] EncodeToPNG()
@@ -168,6 +177,12 @@ namespace UnityEngine
             WriteInt(chunk, chunk.Length - 4, (int)~crc);
             stream.Write(chunk);
         }
+    }
+
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
     }
 
     public static class ScreenCapture
@@ -216,6 +231,7 @@ namespace UnityEngine
     public struct Rect
     {
         public float xMin, yMin, xMax, yMax;
+        public Rect(float x, float y, float width, float height) { xMin = x; yMin = y; xMax = x + width; yMax = y + height; }
         public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect { xMin = xmin, yMin = ymin, xMax = xmax, yMax = ymax };
         public float width => xMax - xMin;
         public float height => yMax - yMin;
