@@ -82,6 +82,12 @@ namespace Galnefen.Tests
             Assert.Equal(3, loaded.party[2].health);
             Assert.Same(sword, loaded.relic);
             Assert.Equal(new[] { shield, sword }, loaded.items);
+
+            // A null asset list is created, and a null nested save clears the nested state.
+            var older = new WorldState { hero = new HeroState(), items = null };
+            Run(older.LoadFrom(new WorldSave { items = new List<string> { "items/sword" } }, manager));
+            Assert.Null(older.hero);
+            Assert.Equal(new[] { sword }, older.items);
         }
 
         [Fact]

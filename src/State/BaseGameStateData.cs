@@ -273,9 +273,11 @@ namespace Galnefen.State {
                     IGameStateData subState = gameStateField.GetValue(this) as IGameStateData;
                     object subSave = saveField.GetValue(saveData);
 
-                    // Nothing happens when both are null. An existing nested state is loaded even
-                    // when its save is null, receiving null as its save data.
-                    if (subState != null || subSave != null) {
+                    // A null save leaves the nested state null, as WriteToField writes null for a
+                    // null state.
+                    if (subSave == null) {
+                        gameStateField.SetValue(this, null);
+                    } else {
                         if (subState == null) {
                             Type subStateType;
 
@@ -360,16 +362,23 @@ namespace Galnefen.State {
 
                     try {
                         gameStateField.SetValue(this, await LoadAsset(address, saveField.Name, assetManager, assetGroupAttr?.assetGroup));
-                    } catch(NullReferenceException) {
+                    } catch(NullReferenceException e) {
+                        throw new GameStateWriteLoadException(string.Format("Could not load asset with address \"{0}\" from the \"{1}\" field of {2}: {3}",
+                            address, saveField.Name, typeof(TSaveData), e.Message));
                     }
                 } else if (saveField.FieldType.GetInterfaces().Contains(typeof(System.Collections.Generic.IList<string>))) {
-                    // Unlike the nested-state list, this branch reuses the state's existing list
-                    // and does not create one.
+                    // Like the nested-state list, this branch reuses the state's existing list or
+                    // creates one.
                     List<Task<UnityEngine.Object>> loadingTasks = new List<Task<UnityEngine.Object>>();
 
                     System.Collections.Generic.IList<string> addresses = saveField.GetValue(saveData) as System.Collections.Generic.IList<string>;
                     var assetGroupAttr = Attribute.GetCustomAttribute(gameStateField, typeof(AssetGroupAttribute)) as AssetGroupAttribute;
                     System.Collections.IList assets = gameStateField.GetValue(this) as System.Collections.IList;
+
+                    if (assets == null) {
+                        assets = Activator.CreateInstance(gameStateField.FieldType) as System.Collections.IList;
+                        gameStateField.SetValue(this, assets);
+                    }
 
                     if (addresses != null) { // (Skip if the SaveData's list is null)
                         foreach(string address in addresses) {
@@ -405,15 +414,15 @@ namespace Galnefen.State {
             }
         }
 
-        private Task<UnityEngine.Object> LoadAsset(string address, string fieldName, GroupedAssetManager assetManager, object assetGroup) {
+        private async Task<UnityEngine.Object> LoadAsset(string address, string fieldName, GroupedAssetManager assetManager, object assetGroup) {
             // A null or empty address loads nothing and yields null without calling the asset
             // manager.
             if (address == null || address.Length == 0) {
-                return Task.FromResult<UnityEngine.Object>(null);
+                return null;
             }
 
             try {
-                return LoadAssetWithAssetGroup(address, fieldName, assetManager, assetGroup);
+                return await LoadAssetWithAssetGroup(address, fieldName, assetManager, assetGroup);
             } catch (AssetManager.AssetLoadException e) {
                 throw new GameStateWriteLoadException(string.Format("Could not load asset with address \"{0}\" from the \"{1}\" field of {2}: {3}",
                     address, fieldName, typeof(TSaveData), e.Message));
