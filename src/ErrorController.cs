@@ -59,7 +59,8 @@ namespace Galnefen
             // Preload the error menu asset async and continue setup.
             // Even if this takes a long while, the log message hook will still occur,
             // so at least the worst-case for this startup is the fail state we need to handle and display anyway.
-            loadingErrorMenu = errorMenuReference.LoadAssetAsync().Task;
+            // A missing reference loads nothing, so Log still records and finds a null prefab.
+            loadingErrorMenu = errorMenuReference?.LoadAssetAsync().Task ?? Task.FromResult<ErrorDisplayController>(null);
 
             // Subscribed before the await below so messages logged while the prefab is still
             // loading are recorded and can trigger the report.
@@ -211,7 +212,7 @@ namespace Galnefen
             // Warn if the error menu failed to load
             if (loadingErrorMenu?.Result == null)
             {
-                // Only warns; the code below still goes on to Instantiate with this result.
+                // Only warns; with no prefab nothing is instantiated below and no report is shown.
                 LogAndRecordWarning("Failed to load error display prefab: result from async task is null");
             }
 
@@ -247,12 +248,13 @@ namespace Galnefen
 
 
             // Create the error display object
-            var errorDisplayInstance = Object.Instantiate(loadingErrorMenu.Result);
+            var errorDisplayInstance = loadingErrorMenu.Result == null ? null : Object.Instantiate(loadingErrorMenu.Result);
 
             // Ensure the prefab instantiation was successful (because this can fail without returning null for some reason)
             if (errorDisplayInstance == null)
             {
                 LogAndRecordWarning("Failed to instantiate error display prefab: game object returned from Instantiate call is null");
+                return;
             }
 
             string logStr;

@@ -130,7 +130,8 @@ namespace Galnefen
 				Debug.Log("Report Sent!");
 			else
 				Debug.LogWarning("Report failed: " + sendReportRequest.error);
-			// Cleared so Update stops overwriting the pie goal once OnSend sets it to 1.
+			// Disposed and cleared so Update stops overwriting the pie goal once OnSend sets it to 1.
+			sendReportRequest.Dispose();
 			sendReportRequest = null;
 			return success;
 		}

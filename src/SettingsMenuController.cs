@@ -82,15 +82,27 @@ namespace Galnefen
 				// Input is disabled only during the open and close animations and is enabled again
 				// while the menu waits.
 				GalnefenInput.I.AddDisableRequest();
-				await view.Open();
-				GalnefenInput.I.RemoveDisableRequest();
+				try
+				{
+					await view.Open();
+				}
+				finally
+				{
+					GalnefenInput.I.RemoveDisableRequest();
+				}
 
 				isDone = false;
 				await AsyncUtils.WaitUntil(() => isDone, this);
 
 				GalnefenInput.I.AddDisableRequest();
-				await view.Close();
-				GalnefenInput.I.RemoveDisableRequest();
+				try
+				{
+					await view.Close();
+				}
+				finally
+				{
+					GalnefenInput.I.RemoveDisableRequest();
+				}
 			}
 			catch (Exception e)
 			{

@@ -295,13 +295,13 @@ namespace Galnefen
 
         private bool IsValidDisplayName(string displayName)
         {
-            // Any name longer than one character counts; a single character counts only if it is
-            // neither a control character nor whitespace.
+            // Any name longer than one character counts; an empty name doesn't, and a single
+            // character counts only if it is neither a control character nor whitespace.
             if (displayName.Length > 1)
             {
                 return true;
             }
-            if (char.IsControl(displayName[0]))
+            if (displayName.Length == 0 || char.IsControl(displayName[0]))
             {
                 return false;
             }
