@@ -159,14 +159,14 @@ namespace Galnefen
                 if (activeGamepad != null)
                 {
                     // Find controller map matching the current gamepad, or use fallback
-                    ControllerGlyphMap box = controllerGlyphs.SingleOrDefault(cgm => activeGamepad.name.Contains(cgm.controllerId));
+                    ControllerGlyphMap glyphMap = controllerGlyphs.SingleOrDefault(cgm => activeGamepad.name.Contains(cgm.controllerId));
                     // Falls back when no gamepad map matches; SingleOrDefault throws if more than
                     // one map's controllerId is contained in the gamepad name.
-                    if (box == null)
+                    if (glyphMap == null)
                     {
-                        box = fallbackGlyphs;
+                        glyphMap = fallbackGlyphs;
                     }
-                    string spriteName = box.GetSpriteName(control.name, true);
+                    string spriteName = glyphMap.GetSpriteName(control.name, true);
 
                     stringBuilder.Append($"<sprite name=\"{spriteName}\">");
                 }
