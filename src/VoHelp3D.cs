@@ -73,11 +73,11 @@ namespace Galnefen {
 				Vector3 normal1 = points[i] - points[i + 1];
 				Vector3 normal2 = points[i + 2] - points[i + 1];
 				Vector3 normal3 = new Vector3();
-				Vector3 p2 = points[i + 3] - points[i + 2];
+				Vector3 normal4 = points[i + 3] - points[i + 2];
 
 				float length1 = normal1.magnitude;
 				float length2 = normal2.magnitude;
-				float length3 = p2.magnitude;
+				float length3 = normal4.magnitude;
 
 				if (length1 > 0) {
 					normal1 /= length1;
@@ -86,13 +86,13 @@ namespace Galnefen {
 					normal2 /= length2;
 				}
 				if (length3 > 0) {
-					p2 /= length3;
+					normal4 /= length3;
 				}
 				normal3 = -normal2;
 
 				// Each term is |cos| of the angle at an inner control point. A straight, evenly
 				// directed polygon gives 1 + 1 = 2, and sharp bends lower it toward 0.
-				float dot = Mathf.Abs(Vector3.Dot(normal1, normal2)) + Mathf.Abs(Vector3.Dot(normal3, p2));
+				float dot = Mathf.Abs(Vector3.Dot(normal1, normal2)) + Mathf.Abs(Vector3.Dot(normal3, normal4));
 				// The threshold grows from 16 when straight to 32 when bent. Short polygons are
 				// accepted as they are, and bent ones are allowed to be longer before splitting.
 				float rough = (4.0f - dot) * 8.0f;
@@ -155,7 +155,7 @@ namespace Galnefen {
 				// Samples t = 1/resolution up to 1. A resolution of 0 or less adds nothing beyond
 				// the start point.
 				for (float j = 1f; j <= resolution; j++) {
-					float p = (float)j / (float)resolution;
+					float p = j / resolution;
 					path.Add(VoHelp3D.EvalBezier(p, points[i], points[i + 1], points[i + 2], points[i + 3]));
 				}
 			}
