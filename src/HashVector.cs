@@ -46,8 +46,7 @@ namespace Galnefen {
 			}
 
 			if (obj is HashVector) {
-				HashVector other = (HashVector)obj;
-				return this == other;
+				return this == (HashVector)obj;
 			}
 
 			// A Vector2 is rounded with this instance's hashScale before comparing.
