@@ -128,11 +128,11 @@ namespace Galnefen
 			// Save off a copy so we can reset if the user cancels their changes
 
 			// V not currently supporting object keys nested deeper than 1 level
-			var state = this.state.GetValue(categoryKey);
+			var categoryValue = state.GetValue(categoryKey);
 			// Serializing and deserializing gives a separate object with the same concrete type as
 			// the stored value, so later edits to the live category leave the snapshot as it was.
-			var dataString = this.state.GetObject<SettingsState>(categoryKey).ToJson();
-			categoryResetStates[categoryKey] = (SerializableState.FromJson(dataString, state.GetType()) as SettingsState);
+			var dataString = state.GetObject<SettingsState>(categoryKey).ToJson();
+			categoryResetStates[categoryKey] = (SerializableState.FromJson(dataString, categoryValue.GetType()) as SettingsState);
 		}
 
 		async Task<bool> ConfirmChanges(string categoryKey) // Returns whether to exit the category with its selection/favorite
